@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using API;
 using Connection;
-using DefaultNamespace;
 using EventSystem;
 using Newtonsoft.Json;
 using UnityEngine;

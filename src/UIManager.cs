@@ -112,10 +112,10 @@ public class UIManager : Singleton<UIManager>
     /// <param name="description">Description of dialog</param>
     /// <param name="cancelButton">cancel button text</param>
     /// <param name="confirmButton">confirm button text</param>
-    /// <param name="confirm">Confirm action</param>
-    /// <param name="cancel">Cancel action    </param>
+    /// <param name="onRight">Confirm action</param>
+    /// <param name="onLeft">Cancel action    </param>
     public void ShowDialog(DialogType type, string description = null, string title = null, string cancelButton = null,
-        string confirmButton = null, Action confirm = null, Action cancel = null)
+        string confirmButton = null, Action onRight = null, Action onLeft = null)
     {
         NavigationManager navigationManager = NavigationManager.Instance;
 
@@ -170,7 +170,7 @@ public class UIManager : Singleton<UIManager>
             var comp = dialog.GetComponent<DialogBase>();
             if (comp != null)
             {
-                comp.SetValues(title, description, cancelButton, confirmButton, confirm, cancel);
+                comp.SetValues(title, description, cancelButton, confirmButton, onRight, onLeft);
             }
         });
     }

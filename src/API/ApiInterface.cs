@@ -36,10 +36,9 @@ namespace API
         public IEnumerator Call(EndpointSO endpoint, CallType type, object data, Action<string> onSuccess,
             Action<ErrorsDto> onFailure, int currentTry = 0)
         {
-            // This writes back into the shared EndpointSO asset, so each call and each retry
-            // prepends hostURL again and appends the query or path again. The URI keeps growing
-            // from one call to the next.
-            endpoint.URI = hostURL + endpoint.URI;
+            // The address is built apart from the endpoint, so a retry asks the same address as
+            // the first try.
+            var uri = hostURL + endpoint.URI;
             var www = new UnityWebRequest
             {
                 uploadHandler = new UploadHandlerRaw(null),
@@ -70,7 +69,7 @@ namespace API
                     WWWForm form = (WWWForm) data;
                     if (form != null)
                     {
-                        endpoint.URI = endpoint.URI.TrimEnd('/');
+                        uri = uri.TrimEnd('/');
                         // Post replaces the request built above, so it has the form body and
                         // encoding but the method is POST whatever endpoint.method says. The URL
                         // is set further down.
@@ -82,14 +81,14 @@ namespace API
                     var dictionary = (Dictionary<string, string>) data;
                     if (dictionary != null && dictionary.Count > 0)
                     {
-                        endpoint.URI = endpoint.URI.TrimEnd('/');
+                        uri = uri.TrimEnd('/');
                         var index = 0;
                         foreach (var pair in dictionary)
                         {
                             // Keys and values are added without URL escaping, in the dictionary's
                             // enumeration order. For example {a:1,b:2} adds "?a=1&b=2".
-                            endpoint.URI += index == 0 ? "?" : "&";
-                            endpoint.URI += pair.Key + "=" + pair.Value;
+                            uri += index == 0 ? "?" : "&";
+                            uri += pair.Key + "=" + pair.Value;
                             index++;
                         }
                     }
@@ -99,16 +98,16 @@ namespace API
                     var list = (List<string>) data;
                     if (list != null && list.Count > 0)
                     {
-                        endpoint.URI = endpoint.URI.TrimEnd('/');
+                        uri = uri.TrimEnd('/');
                         // The path items are joined with commas into one segment. For example
                         // ["3","7"] adds "/3,7".
-                        endpoint.URI += "/";
+                        uri += "/";
                         foreach (var str in list)
                         {
-                            endpoint.URI += str + ",";
+                            uri += str + ",";
                         }
 
-                        endpoint.URI = endpoint.URI.TrimEnd(',');
+                        uri = uri.TrimEnd(',');
                     }
 
                     break;
@@ -122,7 +121,7 @@ namespace API
                 }
             }
 
-            www.url = endpoint.URI;
+            www.url = uri;
 
             yield return www.SendWebRequest();
             // The count goes up before the check, so with maxTries 3 there are at most 3 sends.

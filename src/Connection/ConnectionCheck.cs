@@ -23,7 +23,7 @@ namespace Connection
         /// is no error data at all it shows a generic connection error. The callback and the
         /// loading-screen unload then run as they do on success.
         /// </summary>
-        public static void OnFailure(ErrorsDto fData, Action action, bool hideLoading = true)
+        public static void OnFailure(ErrorsDto fData, Action action = null, bool hideLoading = true)
         {
             if (fData != null)
             {
