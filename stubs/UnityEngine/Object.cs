@@ -106,10 +106,12 @@ namespace UnityEngine
             return default;
         }
 
+        public T[] GetComponents<T>() => components.FindAll(c => c is T && !c.destroyed).ConvertAll(c => (T)(object)c).ToArray();
+
         public T[] GetComponentsInChildren<T>()
         {
             var found = new List<T>();
-            Engine.Walk(this, go => found.AddRange(go.components.FindAll(c => c is T && !c.destroyed).ConvertAll(c => (T)(object)c)), false);
+            Engine.Walk(this, go => found.AddRange(go.GetComponents<T>()), false);
             return found.ToArray();
         }
 
