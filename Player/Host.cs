@@ -57,7 +57,7 @@ namespace Player
         public void Settle()
         {
             Run(0.3);
-            for (int quiet = 0, i = 0; quiet < 10 && i < 1000; i++)
+            for (int quiet = 0, i = 0; quiet < 35 && i < 1000; i++)
             {
                 Run(0.02);
                 quiet = Engine.Busy ? 0 : quiet + 1;
