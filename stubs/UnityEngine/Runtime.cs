@@ -50,9 +50,8 @@ namespace UnityEngine
         public static void Open(string file)
         {
             path = file;
-            values = File.Exists(path)
-                ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path))
-                : new Dictionary<string, string>();
+            values = (File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) : null)
+                ?? new Dictionary<string, string>();
         }
 
         public static bool HasKey(string key) => values.ContainsKey(key);
