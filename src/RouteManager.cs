@@ -154,7 +154,7 @@ public class RouteManager : Singleton<RouteManager>
     private IEnumerator ObjectLoad()
     {
         AutomaticScrolling.Instance.SetScrollbarValue(FindObjectOfType<RoutesController>().scrollRect,
-            FindObjectOfType<RoutesController>().routePrefab, foundUICount, data.GameRoute.Objects.Count, "Route");
+            FindObjectOfType<RoutesController>().routePrefab, GetCompletedObjectCount(), data.GameRoute.Objects.Count, "Route");
         for (var i = 0; i < GetTotalObjectCount(); i++)
         {
             if (CheckIfWasCompleted())

@@ -66,8 +66,8 @@ public class RoutesController : MonoBehaviour
     }
     private void OnDestroy()
     {
-        // The scroll position is stored on destroy so a later visit can read "LastScrollBarValue".
-        SaveManager.SaveFloatValue("LastScrollBarValue", this.scrollRect.verticalNormalizedPosition);
+        // The scroll position is stored on destroy so a later visit can read "LastScrollBarValueRoute".
+        SaveManager.SaveFloatValue(SaveManager.LastScrollBarValue + "Route", this.scrollRect.verticalNormalizedPosition);
         GlobalEvents.GetEvent<TopBarLoaded>().UnSubscribe(this.ShowTitle);
     }
 
