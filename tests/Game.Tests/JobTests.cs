@@ -120,9 +120,7 @@ namespace Game.Tests
             string routes = Scene(Enter("LAIKAS"), "RoutesScreen");
             Assert.That(routes, Does.Match(@"image: current\n  image: unlocked\n  00:00:[01]\d"));
 
-            string screen = "";
-            for (int i = 0; i < 25 && !screen.Contains("sound: fail"); i++)
-                screen += Do("wait 1");
+            string screen = WaitFor("sound: fail", 25);
 
             Assert.That(screen, Does.Contain("sound: fail"));
             Assert.That(Scene(Do("show"), "RoutesScreen"), Does.Match(@"image: not found\n  image: unlocked\n  Antras\n  image: current\n  image: unlocked\n  00:09:\d\d"));
@@ -137,9 +135,7 @@ namespace Game.Tests
             string hints = Scene(Do("tap ObjectController.HintButton HintsScreen"), "HintsScreen");
             Assert.That(hints, Does.Match(@"Pirma užuomina\n  Užuomina užrakinta\n  00:00:\d\d\n  Atsirakins po:"));
 
-            string screen = "";
-            for (int i = 0; i < 20 && !screen.Contains("sound: new hint"); i++)
-                screen += Do("wait 1");
+            string screen = WaitFor("sound: new hint", 20);
 
             Assert.That(screen, Does.Contain("sound: new hint"));
             Assert.That(Scene(Do("show"), "HintsScreen"), Does.Contain("Pirma užuomina\n  Antra užuomina").And.Not.Contain("užrakinta"));

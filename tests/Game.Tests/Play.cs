@@ -55,6 +55,17 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Lets a second pass at a time until the screen says what is awaited; all the screens between.
+        /// </summary>
+        protected string WaitFor(string awaited, int seconds)
+        {
+            string screens = "";
+            for (int i = 0; i < seconds && !screens.Contains(awaited); i++)
+                screens += Do("wait 1");
+            return screens;
+        }
+
+        /// <summary>
         /// Location allowed and on at the first object, then the code entered on the main screen.
         /// </summary>
         protected string Enter(string code)

@@ -120,9 +120,7 @@ namespace Game.Tests
             Do("tap Route#1.ShowInfo ObjectScreen");
             Assert.That(PlayerPrefs.GetInt("LastHint"), Is.EqualTo(0));
 
-            string screen = "";
-            for (int i = 0; i < 20 && !screen.Contains("sound: new hint"); i++)
-                screen += Do("wait 1");
+            string screen = WaitFor("sound: new hint", 20);
 
             Assert.That(screen, Does.Contain("sound: new hint"));
             Assert.That(PlayerPrefs.GetInt("LastHint"), Is.EqualTo(1));
