@@ -51,10 +51,6 @@ namespace UnityEngine
         internal bool asset;
         private bool active = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components) : this(name, true, Array.IndexOf(components, typeof(RectTransform)) >= 0)
         {
             foreach (Type type in components)
@@ -178,11 +174,7 @@ namespace UnityEngine
         [SerializeField] private Vector3 m_LocalScale = Vector3.one;
         [SerializeField] private Vector3 m_EulerAngles;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
 

@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(message);
 
-        public static void LogWarning(object message) => Write(message);
-
         public static void LogError(object message) => Write("Error: " + message);
 
         public static void LogException(Exception exception) => Write("Exception: " + exception);

@@ -133,14 +133,12 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         Escape
     }
 
     public enum RuntimePlatform
     {
         WindowsEditor,
-        WindowsPlayer,
         LinuxPlayer,
         Android
     }
@@ -149,7 +147,6 @@ namespace UnityEngine
     {
         Unknown,
         Portrait,
-        PortraitUpsideDown,
         LandscapeLeft,
         LandscapeRight,
         FaceUp,
