@@ -71,11 +71,25 @@ namespace Player
         {
             string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             string refused = null;
+            try
+            {
+                refused = Command(words);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e is TargetInvocationException ? e.InnerException : e);
+                refused = "cannot do: " + line;
+            }
+            Settle();
+            return (refused != null ? refused + "\n" : "") + Print();
+        }
+
+        private string Command(string[] words)
+        {
             switch (words.Length > 0 ? words[0] : "")
             {
                 case "tap":
-                    refused = Tap(words[1], words.Length > 2 ? words[2] : null);
-                    break;
+                    return Tap(words[1], words.Length > 2 ? words[2] : null);
                 case "type":
                     string[] target = words[1].Split('.');
                     var input = (TMP_InputField)Field(Find(target[0]), target[1]);
@@ -115,10 +129,9 @@ namespace Player
                 case "show":
                     break;
                 default:
-                    return "unknown command: " + line + "\n";
+                    return "unknown command";
             }
-            Settle();
-            return (refused != null ? refused + "\n" : "") + Print();
+            return null;
         }
 
         private string Tap(string target, string arg)

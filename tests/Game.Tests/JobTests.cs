@@ -135,7 +135,7 @@ namespace Game.Tests
             string hints = Scene(Do("tap ObjectController.HintButton HintsScreen"), "HintsScreen");
             Assert.That(hints, Does.Match(@"Pirma užuomina\n  Užuomina užrakinta\n  00:00:\d\d\n  Atsirakins po:"));
 
-            string screen = WaitFor("sound: new hint", 20);
+            string screen = WaitFor("sound: new hint", 30);
 
             Assert.That(screen, Does.Contain("sound: new hint"));
             Assert.That(Scene(Do("show"), "HintsScreen"), Does.Contain("Pirma užuomina\n  Antra užuomina").And.Not.Contain("užrakinta"));

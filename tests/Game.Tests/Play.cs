@@ -143,7 +143,7 @@ namespace Game.Tests
                 {
                     Team("ALFA", null),
                     Team("LAIKAS", now.AddSeconds(-340), (11, 300)),
-                    Team("UZUOMINA", now.AddSeconds(-48)),
+                    Team("UZUOMINA", now.AddSeconds(-40)),
                     Team("GALAS", now.AddMinutes(-10), (11, 120), (12, 150)),
                     Team("P1", day, (11, 60), (12, 90), (13, 180)),
                     Team("P2", day, (11, 120), (12, 300), (13, 360)),

@@ -120,7 +120,7 @@ namespace Game.Tests
             Do("tap Route#1.ShowInfo ObjectScreen");
             Assert.That(PlayerPrefs.GetInt("LastHint"), Is.EqualTo(0));
 
-            string screen = WaitFor("sound: new hint", 20);
+            string screen = WaitFor("sound: new hint", 30);
 
             Assert.That(screen, Does.Contain("sound: new hint"));
             Assert.That(PlayerPrefs.GetInt("LastHint"), Is.EqualTo(1));
