@@ -70,18 +70,18 @@ namespace Player
         public string Do(string line)
         {
             string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-            string refused = null;
+            string note;
             try
             {
-                refused = Command(words);
+                note = Command(words);
             }
             catch (Exception e)
             {
                 Debug.LogException(e is TargetInvocationException ? e.InnerException : e);
-                refused = "cannot do: " + line;
+                note = "cannot do: " + line;
             }
             Settle();
-            return (refused != null ? refused + "\n" : "") + Print();
+            return (note != null ? note + "\n" : "") + Print();
         }
 
         private string Command(string[] words)

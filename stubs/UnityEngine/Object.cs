@@ -48,7 +48,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal SceneData ownScene;
-        internal bool asset;
         private bool active = true;
 
         public GameObject(string name, params Type[] components) : this(name, true, Array.IndexOf(components, typeof(RectTransform)) >= 0)
@@ -211,7 +210,6 @@ namespace UnityEngine
             {
                 newParent.children.Add(this);
                 go.ownScene = null;
-                go.asset = false;
             }
             else
             {
