@@ -74,6 +74,7 @@ namespace Player
             try
             {
                 note = Command(words);
+                Engine.DestroyDue();
             }
             catch (Exception e)
             {

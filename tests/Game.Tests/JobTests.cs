@@ -183,6 +183,11 @@ namespace Game.Tests
 
             Assert.That(rows, Does.Contain("2/2").And.Contain("not interactable: RightButton").And.Contain("4.\n  Komanda LAIKAS\n  Laikas: 00:05:00\n  1").And.Contain("5.\n  Komanda P3"));
             Assert.That(rows, Does.Not.Contain("Komanda P1"));
+
+            rows = Scene(Do("tap RouteScoreController.DecreasePage"), "RoutesScoresScreen");
+
+            Assert.That(rows, Does.Contain("1/2").And.Contain("1.\n  Komanda P1").And.Contain("2.\n  Komanda GALAS").And.Contain("3.\n  Komanda P2"));
+            Assert.That(rows, Does.Not.Contain("Komanda LAIKAS"));
         }
 
         [Test]
