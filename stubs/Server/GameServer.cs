@@ -93,7 +93,7 @@ namespace Server
                     answer = (404, new { message = "Nerasta" });
                     break;
             }
-            string json = JsonConvert.SerializeObject(answer.body, new JsonSerializerSettings { DateFormatString = "yyyy-MM-dd'T'HH:mm:ss.fff'Z'" });
+            string json = JsonConvert.SerializeObject(answer.body, new JsonSerializerSettings { DateFormatString = "yyyy-MM-dd'T'HH:mm:ss.fffffff'Z'" });
             Send(context, answer.status, "application/json", Encoding.UTF8.GetBytes(json));
         }
 
@@ -146,13 +146,13 @@ namespace Server
         }
 
         /// <summary>
-        /// Records a mark: its time since the team's previous mark or start, found when that is within
-        /// the object's minutes.
+        /// Records a mark: its time since the team's start plus the earlier marks' durations as sent (as the
+        /// game counts its deadlines), found when that is within the object's minutes.
         /// </summary>
         private static MarkData Mark(TeamData team, ObjectData target, DateTime at)
         {
             team.started_at = team.started_at ?? at;
-            DateTime previous = team.marks.Count > 0 ? team.marks.Last().marked_at : team.started_at.Value;
+            DateTime previous = team.started_at.Value + team.marks.Aggregate(TimeSpan.Zero, (sum, m) => sum + TimeSpan.Parse(m.duration));
             TimeSpan taken = at - previous;
             var mark = new MarkData
             {
@@ -160,7 +160,7 @@ namespace Server
                 marked_at = at,
                 created_at = at,
                 duration = new TimeSpan(taken.Hours, taken.Minutes, taken.Seconds).ToString(),
-                found = taken <= TimeSpan.FromMinutes(target.duration) ? 1 : 0
+                found = taken < TimeSpan.FromMinutes(target.duration) ? 1 : 0
             };
             team.marks.Add(mark);
             return mark;

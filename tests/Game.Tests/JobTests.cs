@@ -124,6 +124,7 @@ namespace Game.Tests
 
             Assert.That(screen, Does.Contain("sound: fail"));
             Assert.That(Scene(Do("show"), "RoutesScreen"), Does.Match(@"image: not found\n  image: unlocked\n  Antras\n  image: current\n  image: unlocked\n  00:09:\d\d"));
+            Assert.That(Scene(Do("tap Route#2.ShowInfo ObjectScreen"), "TopBarScreen"), Does.Contain("NERASTAS"));
         }
 
         [Test]

@@ -142,7 +142,7 @@ namespace Game.Tests
                 teams = new[]
                 {
                     Team("ALFA", null),
-                    Team("LAIKAS", now.AddSeconds(-340), (11, 300)),
+                    Team("LAIKAS", now.AddSeconds(-340), (11, 300.6)),
                     Team("UZUOMINA", now.AddSeconds(-40)),
                     Team("GALAS", now.AddMinutes(-10), (11, 120), (12, 150)),
                     Team("P1", day, (11, 60), (12, 90), (13, 180)),
@@ -155,7 +155,7 @@ namespace Game.Tests
             return file;
         }
 
-        private static object Team(string code, DateTime? start, params (long id, int seconds)[] marks) => new
+        private static object Team(string code, DateTime? start, params (long id, double seconds)[] marks) => new
         {
             code,
             name = "Komanda " + code,
