@@ -42,6 +42,10 @@ public class BarController : MonoBehaviour
     private void OnDisable()
     {
         EventSystem.GlobalEvents.GetEvent<TopBarToogle>().Publish();
+        // Disabling stops the info coroutines, so their handles are cleared for ShowObjectInfo to
+        // start them again.
+        timerCoroutine = null;
+        distanceCoroutine = null;
     }
 
     /// <summary>

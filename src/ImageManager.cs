@@ -92,7 +92,7 @@ public class ImageManager : Singleton<ImageManager>
         }
 
         // Waits until every download has either succeeded or failed before storing the result.
-        yield return StartCoroutine(WaitForDownloadFinish());
+        yield return StartCoroutine(WaitForDownloadFinish(objectIndex));
         
         // The list can be cleared by ClearImages during the wait, so it is rebuilt before being
         // indexed.
@@ -110,20 +110,19 @@ public class ImageManager : Singleton<ImageManager>
         return sprites.Count(sprite => sprite != null);
     }
 
-    private IEnumerator WaitForDownloadFinish()
+    private IEnumerator WaitForDownloadFinish(int objectIndex)
     {
-        while (CheckIfFinished() == false)
+        while (CheckIfFinished(objectIndex) == false)
         {
             yield return new WaitForEndOfFrame();
         }
         Singleton<NavigationManager>.Instance.Unload(Singleton<NavigationManager>.Instance.Screens.LoadingScreen);
     }
 
-    private bool CheckIfFinished()
+    private bool CheckIfFinished(int objectIndex)
     {
-        // Finished counts against the selected object's media, so the object being loaded must
-        // also be the selected one.
-        int maxDownloads = Singleton<RouteManager>.Instance.GetSelectedObjectDTO().Media.Count - this.failedDownloads;
+        // Finished counts against the media of the object being loaded.
+        int maxDownloads = Singleton<RouteManager>.Instance.GetObjectDTO(objectIndex).Media.Count - this.failedDownloads;
         return this.completedDownloads >= maxDownloads;
     }
 
@@ -137,7 +136,7 @@ public class ImageManager : Singleton<ImageManager>
             objectIndex = Singleton<RouteManager>.Instance.selectedObjectIndex;
         }
 
-        if (this.objects[objectIndex] == null || this.objects[objectIndex].IsEmpty() 
+        if (this.objects.Count <= objectIndex || this.objects[objectIndex] == null || this.objects[objectIndex].IsEmpty() 
             || this.objects[objectIndex].sprites == null || this.objects[objectIndex].sprites.Length == 0 
             || this.objects[objectIndex].sprites[imageIndex] == null)
         {
@@ -159,8 +158,10 @@ public class ImageManager : Singleton<ImageManager>
             {
                 return -1;
             }
+            return this.objects[objectIndex].sprites.Length;
         }
-        return this.objects[objectIndex].sprites.Length;
+        // Nothing loaded yet, or cleared.
+        return -1;
     }
     public void ClearImages()
     {

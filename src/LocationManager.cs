@@ -43,6 +43,7 @@ public class LocationManager : Singleton<LocationManager>
 
         if (AndroidCheck && Permission.HasUserAuthorizedPermission(Permission.FineLocation) == false)
         {
+            this.isInitializing = false;
             yield break;
         }
 

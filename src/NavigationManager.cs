@@ -44,7 +44,7 @@ public class NavigationManager : Singleton<NavigationManager>
             {
                 if (Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.Android)
                 {
-                    // Uses the name of the top stack entry, so this throws if the stack is empty.
+                    // Uses the name of the top stack entry, none while the stack is empty.
                     ScreenSO screen = new ScreenSO {SceneName = GetCurrentSceneName(), Type = ScreenSO.ScreenType.Full};
                     Back(screen);
                 }
@@ -99,7 +99,7 @@ public class NavigationManager : Singleton<NavigationManager>
     
     public string GetCurrentSceneName()
     {
-        return nav.Peek().SceneName;
+        return nav.Count > 0 ? nav.Peek().SceneName : null;
     }
     
     public void Unload(ScreenSO scene)
@@ -170,8 +170,9 @@ public class NavigationManager : Singleton<NavigationManager>
     public IEnumerator NavigateAsync(ScreenSO scene, bool hard, List<ScreenSO> skipScreens = null)
     {
         // Skip screens are pushed before the target and are not loaded, so Back later passes
-        // through them as history entries, loading each one only when it becomes the top.
-        if (skipScreens != null)
+        // through them as history entries, loading each one only when it becomes the top. A hard
+        // navigation pushes them after its clear, which empties the stack.
+        if (skipScreens != null && !hard)
         {
             foreach (ScreenSO screen in skipScreens)
             {
@@ -193,11 +194,12 @@ public class NavigationManager : Singleton<NavigationManager>
         // Navigating to a screen that is already loaded does nothing and does not push it again.
         if (SceneExists(scene.SceneName))
         {
+            if (hard) hardNavigateCoroutine = null; else softNavigateCoroutine = null;
             yield break;
         }
 
         // The load is started before the switch, so a screen of type None still begins loading,
-        // but the coroutine ends without pushing it and without resetting its guard field.
+        // but the coroutine ends without pushing it.
         List<AsyncOperation> operations = new List<AsyncOperation>
         {
             SceneManager.LoadSceneAsync(scene.SceneName, LoadSceneMode.Additive)
@@ -205,6 +207,7 @@ public class NavigationManager : Singleton<NavigationManager>
         switch (scene.Type)
         {
             case ScreenSO.ScreenType.None:
+                if (hard) hardNavigateCoroutine = null; else softNavigateCoroutine = null;
                 yield break;
             case ScreenSO.ScreenType.Part:
                 break;
@@ -220,6 +223,7 @@ public class NavigationManager : Singleton<NavigationManager>
         if (hard)
         {
             yield return StartCoroutine(ClearAsync(true));
+            skipScreens?.ForEach(nav.Push);
         }
         
         foreach (AsyncOperation operation in operations)
@@ -227,8 +231,7 @@ public class NavigationManager : Singleton<NavigationManager>
             yield return operation;
         }
         
-        // The guard for the matching mode is reset only here; any early exit above leaves it set
-        // and blocks later calls of that mode.
+        // The guard for the matching mode is reset here, as on the early exits above.
         nav.Push(scene);
         if (hard)
         {
@@ -467,8 +470,8 @@ public class NavigationManager : Singleton<NavigationManager>
             else
             {
                 // Pops entries until the given screen is on top; the match is by reference, so a
-                // newly created ScreenSO with the same name never matches and the stack is
-                // emptied.
+                // newly created ScreenSO with the same name never matches. A screen not found in
+                // the stack becomes its only entry.
                 while (nav.Count > 0)
                 {
                     if (nav.Peek() == screen)
@@ -476,6 +479,10 @@ public class NavigationManager : Singleton<NavigationManager>
                         break;
                     }
                     stack.Push(nav.Pop());
+                }
+                if (nav.Count == 0)
+                {
+                    nav.Push(screen);
                 }
             }
 

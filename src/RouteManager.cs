@@ -98,8 +98,8 @@ public class RouteManager : Singleton<RouteManager>
         currentObjectIndex = 0;
 
 
-        // spawn objects for already data already loaded.
-        if (!dataLoaded)
+        // When flagged, statistics are refetched first; else objects spawn from the data held.
+        if (dataLoaded)
         {
             // Statistics are refetched first, so the completed and current markers come from the
             // server and not from stale local stats.

@@ -34,7 +34,12 @@ namespace Game.Tests
         [Test]
         public void AboutOpensAndCloses()
         {
-            Assert.That(Scene(Do("tap MainController.AboutButton"), "DialogScreen"), Does.Contain("Apie žaidimą"));
+            NavigationManager navigation = Singleton<NavigationManager>.Instance;
+            navigation.Load(navigation.Screens.LoadingScreen);
+            navigation.SoftNavigate(navigation.Screens.MainScreen);
+            navigation.Unload(navigation.Screens.LoadingScreen);
+
+            Assert.That(Scene(Do("show", "tap MainController.AboutButton"), "DialogScreen"), Does.Contain("Apie žaidimą"));
 
             string screen = Do("tap DialogBase.ButtonCancel");
 
@@ -81,11 +86,27 @@ namespace Game.Tests
             Assert.That(objectScreen, Does.Contain("image: selected bubble\n  image: bubble\n"));
             Assert.That(objectScreen, Does.Contain("not interactable: LeftArrow").And.Not.Contain("not interactable: RightArrow"));
             Assert.That(Scene(screen, "TopBarScreen"), Does.Match(@"  \d+m\n  00:09:\d\d"));
+
+            BarController bar = Live<BarController>();
+            bar.gameObject.SetActive(false);
+            bar.gameObject.SetActive(true);
+            bar.ShowObjectInfo();
+            string running = Scene(Do("show"), "TopBarScreen");
+            Assert.That(Scene(Do("wait 1.1"), "TopBarScreen"), Is.Not.EqualTo(running));
+
+            ImageManager images = Singleton<ImageManager>.Instance;
+            bool ready = false;
+            images.StartCoroutine(images.GetImages(1, () => ready = true));
+            Do("show");
+            Assert.That(ready, Is.True);
+            Assert.That(images.GetImage(0, 1).texture.name, Is.EqualTo("square.png"));
         }
 
         [Test]
         public void ImagesBrowseAndZoomOnTheSameImage()
         {
+            Assert.That(Singleton<ImageManager>.Instance.GetImage(0), Is.Null);
+            Assert.That(Singleton<ImageManager>.Instance.GetImageCount(), Is.EqualTo(-1));
             Enter("ALFA");
             Do("tap Route#1.ShowInfo ObjectScreen");
 

@@ -106,6 +106,17 @@ namespace Game.Tests
             navigation.HardClear();
             host.Run(0.2);
             Assert.That(navigation.nav.Count, Is.EqualTo(0));
+
+            navigation.HardNavigate(navigation.Screens.ScoresScreen, new List<ScreenSO> { navigation.Screens.MainScreen });
+            Do("show", "tap Score#1.LoadScene RoutesScoresScreen", "back");
+            Assert.That(Do("back"), Does.Contain("[MainScreen]").And.Not.Contain("[ScoresScreen]"));
+
+            navigation.HardNavigate(navigation.Screens.ScoresScreen);
+            Do("show", "tap Score#1.LoadScene RoutesScoresScreen");
+            navigation.Back(navigation.Screens.MainScreen);
+            Assert.That(Do("show"), Does.Contain("[MainScreen]").And.Not.Contain("[RoutesScoresScreen]"));
+            Do("back");
+            Assert.That(Do("back"), Does.Contain("android: moved to the background"));
         }
 
         [Test]

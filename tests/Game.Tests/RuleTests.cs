@@ -14,6 +14,7 @@ namespace Game.Tests
         {
             string screen = Do("gps 54 25", "tap MainController.BeginButton");
             Assert.That(Scene(screen, "DialogScreen"), Does.Contain("sutikimas naudoti lokacijos duomenis").And.Contain("Suteikti leidimą"));
+            Assert.That(Singleton<LocationManager>.Instance.isInitializing, Is.False);
 
             screen = Do("tap DialogGPSPermission.ButtonConfirm");
             Assert.That(screen, Does.Contain("android: opened android.settings.APPLICATION_DETAILS_SETTINGS package:").And.Contain("sutikimas"));
@@ -61,7 +62,8 @@ namespace Game.Tests
             Do("tap Route#1.ShowInfo ObjectScreen");
             StopServer();
 
-            Assert.That(Scene(Do("back"), "RoutesScreen"), Does.Contain("Nėra interneto ryšio"));
+            Assert.That(Do("tap ObjectController.FoundButton"), Does.Contain("sound: success").And.Contain("[ObjectScreen]"));
+            Assert.That(Scene(Do("back"), "RoutesScreen"), Does.Contain("Nėra interneto ryšio").And.Not.Contain("image: current"));
         }
 
         [Test]
