@@ -64,7 +64,8 @@ public class AutomaticScrolling : Singleton<AutomaticScrolling>
         // 1 minus it is the position, since 1 is the top.
         float content = 1 / (contentHeight / remainingHeight);
 
-        // Start coroutine for moving scrollbar
+        // Start coroutine for moving scrollbar, stopping one still running
+        StopSrolling();
         scrollbarCoroutine = StartCoroutine(MoveScrollbar(scrollRect, 1 - content, scrollTime));
     }
 
@@ -90,7 +91,10 @@ public class AutomaticScrolling : Singleton<AutomaticScrolling>
             yield return new WaitForEndOfFrame();
         }
 
-        scrollRect.verticalNormalizedPosition = value;
+        if (scrollRect != null)
+        {
+            scrollRect.verticalNormalizedPosition = value;
+        }
         scrollbarCoroutine = null;
     }
 

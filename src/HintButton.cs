@@ -15,6 +15,12 @@ public class HintButton : MonoBehaviour
     private float duration = 0.1f;
     [SerializeField]
     private Vector3 endScale;
+    private Vector3 originalScale;
+
+    private void Awake()
+    {
+        originalScale = GetComponent<RectTransform>().localScale;
+    }
 
     /// <summary>
     /// The hint icon pops up if the saved last seen hint is below the latest unlocked one, meaning
@@ -39,9 +45,6 @@ public class HintButton : MonoBehaviour
         iconImage.sprite = activeIcon;
 
         RectTransform rect = GetComponent<RectTransform>();
-        // The scale is captured before tweening; a pop called mid-tween would return to a
-        // mid-animation scale.
-        Vector3 originalScale = rect.localScale;
 
         // Stops any running tween first, so repeated pops do not stack scales.
         rect.DOKill();

@@ -225,8 +225,8 @@ public class MainController : MonoBehaviour
             }
         }
 
-        // Time still runs out when initialization never finished within waitTime.
-        if (time <= 0)
+        // Time runs out when initialization never finished within waitTime.
+        if (time <= 0 && Input.location.status == LocationServiceStatus.Initializing)
         {
             Singleton<UIManager>.Instance.ShowError("Nepavyko prisijungti prie lokacijos sistemos. Bandykite dar kartą");
             yield break;

@@ -40,9 +40,8 @@ public class Route : MonoBehaviour
 
     public void Completed(bool found = true)
     {
-        // The handle is not cleared, so a later Current call on this item will not restart the
-        // timer.
-        if (timerCoroutine != null) { StopCoroutine(timerCoroutine); }
+        // The handle is cleared, so a later Current call on this item restarts the timer.
+        if (timerCoroutine != null) { StopCoroutine(timerCoroutine); timerCoroutine = null; }
 
         isLocked = false;
         progressIcon.gameObject.SetActive(true);

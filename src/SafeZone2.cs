@@ -36,6 +36,12 @@ public class SafeZone2 : MonoBehaviour
         StartCoroutine(AdjustTransformSize());
     }
 
+    void OnDestroy()
+    {
+        ScreenChangeDetect.OnResolutionChange -= ResolutionChanged;
+        ScreenChangeDetect.OnOrientationChange -= OrientationChanged;
+    }
+
     void ResolutionChanged(Vector2 screenSize)
     {
         if (transformToResize == null)

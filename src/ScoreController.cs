@@ -55,8 +55,7 @@ public class ScoreController : MonoBehaviour
                         clone.GetComponent<Score>().SetValues(item.Name, (int)item.Id);
                     }
 
-                    // This tests the raw response length, not the number of parsed routes.
-                    if (sData.Length <= 0)
+                    if (data.Count <= 0)
                     {
                         this.emptyText.gameObject.SetActive(true);
                     }
