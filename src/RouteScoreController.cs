@@ -68,10 +68,16 @@ public class RouteScoreController : MonoBehaviour
                             NullValueHandling = NullValueHandling.Include,
                             Error = delegate (object sender, Newtonsoft.Json.Serialization.ErrorEventArgs earg)
                             {
-                                errors.Add(earg.ErrorContext.Member.ToString());
+                                errors.Add(earg.ErrorContext.Member?.ToString());
                                 earg.ErrorContext.Handled = true;
                             }
                         });
+                    // A body that is not a leaderboard page shows the same window as a failed call.
+                    if (data?.Data == null)
+                    {
+                        this.noInternetWindow.gameObject.SetActive(true);
+                        return;
+                    }
                     if (data.Data.Count <= 0)
                     {
                         this.emptyText.gameObject.SetActive(true);

@@ -73,6 +73,7 @@ namespace API
                         // Post replaces the request built above, so it has the form body and
                         // encoding but the method is POST whatever endpoint.method says. The URL
                         // is set further down.
+                        www.Dispose();
                         www = UnityWebRequest.Post("", form);
                     }
 
@@ -146,10 +147,12 @@ namespace API
                     {
                         Debug.Log(currentTry);
                         StartCoroutine(Call(endpoint, type, data, onSuccess, onFailure, currentTry));
+                        www.Dispose();
                         yield break;
                     }
 
                     onFailure(errorsDto);
+                    www.Dispose();
                     yield break;
                 }
 
@@ -163,6 +166,7 @@ namespace API
                     onFailure(errorsDto);
                 }
             }
+            www.Dispose();
         }
         /// <summary>
         /// Downloads a texture and passes it on with its sort index so the caller can order images
@@ -170,7 +174,7 @@ namespace API
         /// </summary>
         public IEnumerator GetImage(Uri URL,long sortIndex, Action<SortedImage> onSuccess, Action<ErrorsDto> onFailure, int currentTry = 0)
         {
-            var www = UnityWebRequestTexture.GetTexture(URL);
+            using var www = UnityWebRequestTexture.GetTexture(URL);
             yield return www.SendWebRequest();
             currentTry++;
             if (www.responseCode == 200)

@@ -118,7 +118,7 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private static readonly HttpClient client = new HttpClient();
         private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -149,6 +149,13 @@ namespace UnityEngine.Networking
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 
         public Dictionary<string, string> GetResponseHeaders() => responseHeaders;
+
+        // The handlers go with the request, as in Unity; nothing native is held here.
+        public void Dispose()
+        {
+            uploadHandler = null;
+            downloadHandler = null;
+        }
 
         public UnityWebRequestAsyncOperation SendWebRequest() => new UnityWebRequestAsyncOperation(this, Send());
 
