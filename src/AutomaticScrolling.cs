@@ -65,7 +65,7 @@ public class AutomaticScrolling : Singleton<AutomaticScrolling>
         float content = 1 / (contentHeight / remainingHeight);
 
         // Start coroutine for moving scrollbar, stopping one still running
-        StopSrolling();
+        StopScrolling();
         scrollbarCoroutine = StartCoroutine(MoveScrollbar(scrollRect, 1 - content, scrollTime));
     }
 
@@ -107,7 +107,7 @@ public class AutomaticScrolling : Singleton<AutomaticScrolling>
         }
     }
 
-    public void StopSrolling()
+    public void StopScrolling()
     {
         if (scrollbarCoroutine != null)
         {

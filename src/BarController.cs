@@ -36,12 +36,12 @@ public class BarController : MonoBehaviour
     
     private void OnEnable()
     {
-        EventSystem.GlobalEvents.GetEvent<TopBarToogle>().Publish();
+        EventSystem.GlobalEvents.GetEvent<TopBarToggle>().Publish();
     }
     
     private void OnDisable()
     {
-        EventSystem.GlobalEvents.GetEvent<TopBarToogle>().Publish();
+        EventSystem.GlobalEvents.GetEvent<TopBarToggle>().Publish();
         // Disabling stops the info coroutines, so their handles are cleared for ShowObjectInfo to
         // start them again.
         timerCoroutine = null;

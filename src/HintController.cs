@@ -67,7 +67,7 @@ public class HintController : MonoBehaviour
 
     public void OnBeginDrag(BaseEventData eventData)
     {
-        Singleton<AutomaticScrolling>.Instance.StopSrolling();
+        Singleton<AutomaticScrolling>.Instance.StopScrolling();
     }
     
     private void EmptyChildren()

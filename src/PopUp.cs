@@ -29,12 +29,12 @@ public class PopUp : MonoBehaviour
         MoveObject(rect, false);
     }
 
-    private void MoveObject(RectTransform rect, bool toogle)
+    private void MoveObject(RectTransform rect, bool show)
     {
         // Kills running tweens so Hide can interrupt the slide-in.
         rect.DOKill();
-        rect.DOAnchorPosX(toogle ? moveToPos.x : panelOffScreen.x, fadeTime).
-            SetEase(toogle ? Ease.OutBack : Ease.InBack).SetDelay(0.033333335f).
+        rect.DOAnchorPosX(show ? moveToPos.x : panelOffScreen.x, fadeTime).
+            SetEase(show ? Ease.OutBack : Ease.InBack).SetDelay(0.033333335f).
             OnComplete(() => { });
     }
 

@@ -93,7 +93,7 @@ public class RouteScoreController : MonoBehaviour
                         clone.GetComponent<RouteScore>().SetValues(item.Name, item.TotalTime, item.TotalScore, id + currentPage * scoresPerPage);
                         id++;
                     }
-                    ToogleChildren(routeScoreParent, true);
+                    ToggleChildren(routeScoreParent, true);
 
                     totalScores = (int)data.Total;
                     // The page controls appear only when there are more scores than fit on one
@@ -114,7 +114,7 @@ public class RouteScoreController : MonoBehaviour
             }));
         
     }
-    public void ToogleChildren(Transform parent, bool enable)
+    public void ToggleChildren(Transform parent, bool enable)
     {
         foreach (Transform child in parent)
         {

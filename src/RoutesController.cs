@@ -129,6 +129,6 @@ public class RoutesController : MonoBehaviour
 
     public void OnBeginDrag(BaseEventData eventData) // Called from external scripts
     {
-        Singleton<AutomaticScrolling>.Instance.StopSrolling();
+        Singleton<AutomaticScrolling>.Instance.StopScrolling();
     }
 }

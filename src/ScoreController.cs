@@ -60,7 +60,7 @@ public class ScoreController : MonoBehaviour
                         this.emptyText.gameObject.SetActive(true);
                     }
                     // Buttons are shown together after all are created.
-                    ToogleChildren(scoreButtonParent, true);
+                    ToggleChildren(scoreButtonParent, true);
                 });
             },
             (fData) =>
@@ -71,7 +71,7 @@ public class ScoreController : MonoBehaviour
                 });
             }));
     }
-    public void ToogleChildren(Transform parent, bool enable)
+    public void ToggleChildren(Transform parent, bool enable)
     {
         foreach (Transform child in parent)
         {

@@ -11,7 +11,7 @@ public class TopBarLoaded : EventBase
 /// <summary>
 /// Event type with no payload.
 /// </summary>
-public class TopBarToogle : EventBase
+public class TopBarToggle : EventBase
 {
 
 }

@@ -57,23 +57,23 @@ public class UIManager : Singleton<UIManager>
     private void Start()
     {
         EmptyAll();
-        GlobalEvents.GetEvent<TopBarToogle>().Subscribe(ToogleOffset);
+        GlobalEvents.GetEvent<TopBarToggle>().Subscribe(ToggleOffset);
     }
 
     private void OnDestroy()
     {
-        GlobalEvents.GetEvent<TopBarToogle>().UnSubscribe(ToogleOffset);
+        GlobalEvents.GetEvent<TopBarToggle>().UnSubscribe(ToggleOffset);
     }
 
     // If used on start, errors will raise to new height which was set by topbar when loading.
-    private void ToogleOffset()
+    private void ToggleOffset()
     {
         if (errorHolder == null)
             return;
         
 
         var rectTransform = errorHolder.GetComponent<RectTransform>();
-        // Toggles between no offset and yOffset, so a TopBarToogle event that fires twice puts the
+        // Toggles between no offset and yOffset, so a TopBarToggle event that fires twice puts the
         // holder back where it was.
         if (isOffset)
         {
