@@ -158,13 +158,13 @@ public class LocationManager : Singleton<LocationManager>
     /// </summary>
     private double GetDistance(double longitude, double latitude, double otherLongitude, double otherLatitude)
     {
-        double d1 = latitude * (Math.PI / 180.0);
-        double num1 = longitude * (Math.PI / 180.0);
-        double d2 = otherLatitude * (Math.PI / 180.0);
-        double num2 = otherLongitude * (Math.PI / 180.0) - num1;
-        double d3 = Math.Pow(Math.Sin((d2 - d1) / 2.0), 2.0) + Math.Cos(d1) * Math.Cos(d2) * Math.Pow(Math.Sin(num2 / 2.0), 2.0);
+        double latitudeRad = latitude * (Math.PI / 180.0);
+        double longitudeRad = longitude * (Math.PI / 180.0);
+        double otherLatitudeRad = otherLatitude * (Math.PI / 180.0);
+        double longitudeDelta = otherLongitude * (Math.PI / 180.0) - longitudeRad;
+        double haversine = Math.Pow(Math.Sin((otherLatitudeRad - latitudeRad) / 2.0), 2.0) + Math.Cos(latitudeRad) * Math.Cos(otherLatitudeRad) * Math.Pow(Math.Sin(longitudeDelta / 2.0), 2.0);
 
-        return 6376500.0 * (2.0 * Math.Atan2(Math.Sqrt(d3), Math.Sqrt(1.0 - d3)));
+        return 6376500.0 * (2.0 * Math.Atan2(Math.Sqrt(haversine), Math.Sqrt(1.0 - haversine)));
     }
 
     public double ReturnDistance()

@@ -365,9 +365,9 @@ public class NavigationManager : Singleton<NavigationManager>
     
     private bool CheckIfContains(string name)
     {
-        foreach (ScreenSO sceneServiceData in screensToShowAssuranceDialogs)
+        foreach (ScreenSO screen in screensToShowAssuranceDialogs)
         {
-            if (sceneServiceData.SceneName.Equals(name))
+            if (screen.SceneName.Equals(name))
             {
                 return true;
             }
@@ -428,9 +428,9 @@ public class NavigationManager : Singleton<NavigationManager>
             {
                 if (Application.platform == RuntimePlatform.Android)
                 {
-                    AndroidJavaClass activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-                    AndroidJavaObject obj = activity.GetStatic<AndroidJavaObject>("currentActivity");
-                    obj.Call<bool>("moveTaskToBack", true);
+                    AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                    AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+                    activity.Call<bool>("moveTaskToBack", true);
                 }
             }
             else

@@ -471,16 +471,16 @@ public class RouteManager : Singleton<RouteManager>
             {
                 for (var i = 0; i < currentObjectIndex; i++)
                 {
-                    var found = data.GameRoute.Objects[i].Stats.Duration.DateTime.TimeOfDay;
-                    timerEndTime = timerEndTime.AddSeconds(found.TotalSeconds);
+                    var objectDuration = data.GameRoute.Objects[i].Stats.Duration.DateTime.TimeOfDay;
+                    timerEndTime = timerEndTime.AddSeconds(objectDuration.TotalSeconds);
                 }
             }
         }
 
         while (DateTime.UtcNow < timerEndTime)
         {
-            var spawnTimeUTC = GetRemainingTime(timerEndTime);
-            RouteObjectTimer = (float) spawnTimeUTC.TotalSeconds;
+            var remainingTime = GetRemainingTime(timerEndTime);
+            RouteObjectTimer = (float) remainingTime.TotalSeconds;
             yield return null;
         }
 
@@ -489,9 +489,9 @@ public class RouteManager : Singleton<RouteManager>
         ObjectNotFound();
     }
 
-    public TimeSpan GetRemainingTime(DateTime remaining)
+    public TimeSpan GetRemainingTime(DateTime endTime)
     {
-        return remaining - DateTime.UtcNow;
+        return endTime - DateTime.UtcNow;
     }
 
     public IEnumerator TotalTimerAsync()
@@ -500,10 +500,10 @@ public class RouteManager : Singleton<RouteManager>
 
         while (true)
         {
-            var spawnTimeUTC = startTime - DateTime.UtcNow;
+            var elapsedTime = startTime - DateTime.UtcNow;
             // Abs is applied because FetchedAt lies in the past, which makes the difference
             // negative.
-            TotalTimer = Mathf.Abs((float) spawnTimeUTC.TotalSeconds);
+            TotalTimer = Mathf.Abs((float) elapsedTime.TotalSeconds);
             yield return null;
         }
     }
@@ -539,12 +539,12 @@ public class RouteManager : Singleton<RouteManager>
     // Returns readable time from UTC
     public string GetTimeText(float time)
     {
-        // Despite the name, ms holds seconds. For example, 3725 gives "01:02:05".
-        var ms = ((int) (time % 60)).ToString("D2");
-        var sec = ((int) time / 60 % 60).ToString("D2");
-        var min = ((int) time / 60 / 60).ToString("D2");
+        // For example, 3725 gives "01:02:05".
+        var seconds = ((int) (time % 60)).ToString("D2");
+        var minutes = ((int) time / 60 % 60).ToString("D2");
+        var hours = ((int) time / 60 / 60).ToString("D2");
 
-        return min + ":" + sec + ":" + ms;
+        return hours + ":" + minutes + ":" + seconds;
     }
 
     // Returns readable distance from meters

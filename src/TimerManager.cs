@@ -94,16 +94,16 @@ public class TimerManager : Singleton<TimerManager>
             {
                 for (var i = 0; i < route.currentObjectIndex; i++)
                 {
-                    var found = route.data.GameRoute.Objects[i].Stats.Duration.DateTime.TimeOfDay;
-                    timerEndTime = timerEndTime.AddSeconds(found.TotalSeconds);
+                    var objectDuration = route.data.GameRoute.Objects[i].Stats.Duration.DateTime.TimeOfDay;
+                    timerEndTime = timerEndTime.AddSeconds(objectDuration.TotalSeconds);
                 }
             }
         }
 
         while (DateTime.UtcNow < timerEndTime)
         {
-            var spawnTimeUTC = GetRemainingTime(timerEndTime);
-            activeHintTimer[hintIndex] = (float) spawnTimeUTC.TotalSeconds;
+            var remainingTime = GetRemainingTime(timerEndTime);
+            activeHintTimer[hintIndex] = (float) remainingTime.TotalSeconds;
             yield return null;
         }
 
@@ -179,8 +179,8 @@ public class TimerManager : Singleton<TimerManager>
     }
 
     // Gets remaining spawn time
-    public TimeSpan GetRemainingTime(DateTime remaining)
+    public TimeSpan GetRemainingTime(DateTime endTime)
     {
-        return remaining - DateTime.UtcNow;
+        return endTime - DateTime.UtcNow;
     }
 }

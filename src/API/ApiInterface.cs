@@ -235,14 +235,14 @@ namespace API
 
             if (endpoint.headers != null)
             {
-                var saberString = new StringBuilder();
-                saberString.Append("requestHeaders:\n");
+                var requestHeaders = new StringBuilder();
+                requestHeaders.Append("requestHeaders:\n");
                 foreach (var header in endpoint.headers)
                 {
-                    saberString.Append(header.key).Append(": \t[").Append(header.value).Append("]\n");
+                    requestHeaders.Append(header.key).Append(": \t[").Append(header.value).Append("]\n");
                 }
 
-                Debug.Log(saberString + "\n");
+                Debug.Log(requestHeaders + "\n");
             }
 
             var requestStr = www.uploadHandler.data != null ? Encoding.UTF8.GetString(www.uploadHandler.data) : null;
@@ -252,18 +252,18 @@ namespace API
             // Response headers are skipped on a network error, because no response was received.
             if (!www.isNetworkError)
             {
-                var saberString = new StringBuilder();
-                saberString.Append("responseHeaders:\n");
+                var responseHeaders = new StringBuilder();
+                responseHeaders.Append("responseHeaders:\n");
                 var dictionary = www.GetResponseHeaders();
                 if (dictionary != null)
                 {
                     foreach (var kvPair in dictionary)
                     {
-                        saberString.Append(kvPair.Key).Append(": \t[").Append(kvPair.Value).Append("]\n");
+                        responseHeaders.Append(kvPair.Key).Append(": \t[").Append(kvPair.Value).Append("]\n");
                     }
                 }
 
-                Debug.Log(saberString + "\n");
+                Debug.Log(responseHeaders + "\n");
             }
 
             if (www.downloadHandler.data == null) return;
