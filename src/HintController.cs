@@ -24,7 +24,6 @@ public class HintController : MonoBehaviour
 
     private void Start()
     {
-        TeamsDTO.ObjectDTO currentObject = Singleton<RouteManager>.Instance.data.GameRoute.Objects[Singleton<RouteManager>.Instance.selectedObjectIndex];
         List<TeamsDTO.HintDTO> list = Singleton<RouteManager>.Instance.GetSortedHintsByTime();
         
         int unlockedNumber = 0;
@@ -45,7 +44,6 @@ public class HintController : MonoBehaviour
 
     public void ScrollBarUpdate()
     {
-        TeamsDTO.ObjectDTO currentObject = Singleton<RouteManager>.Instance.data.GameRoute.Objects[Singleton<RouteManager>.Instance.selectedObjectIndex];
         List<TeamsDTO.HintDTO> list = Singleton<RouteManager>.Instance.GetSortedHintsByTime();
         int unlockedNumber = 0;
         // Recounts unlocked hints without rebuilding them, using the same positional timer indexes

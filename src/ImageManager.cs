@@ -186,6 +186,6 @@ public class SortedImage
         // Pivot at the centre; the texture must be a Texture2D or the cast fails.
         return Sprite.Create((Texture2D)this.texture,
             new Rect(0, 0, this.texture.width, this.texture.height),
-            new Vector2(0.5f, 0.5f)); ;
+            new Vector2(0.5f, 0.5f));
     }
 }

@@ -146,7 +146,6 @@ public class ObjectController : MonoBehaviour
         TeamsDTO.ObjectDTO oDTO = Singleton<RouteManager>.Instance.GetSelectedObjectDTO();
         
         objectDescription.text = oDTO.Description;
-        int hintCount = oDTO.Hints.Count;
 
         // Completed objects hide the found and hint buttons, and the bar shows the result instead
         // of the timer.
@@ -246,7 +245,7 @@ public class ObjectController : MonoBehaviour
         }
         currentImage.sprite = sprite;
         // Example: a 1200x800 texture gives 1.5 for the fitter.
-        float aspectRatio = (float) sprite.texture.width / (float) sprite.texture.height;
+        float aspectRatio = (float) sprite.texture.width / sprite.texture.height;
         currentImage.GetComponent<AspectRatioFitter>().aspectRatio = aspectRatio;
         UpdateButtons();
     }

@@ -85,7 +85,7 @@ public class ObjectZoomController : MonoBehaviour
         }
         currentImage.sprite = sprite;
         // Example: a 1200x800 texture gives an aspect ratio of 1.5.
-        float aspectRatio = (float) sprite.texture.width / (float) sprite.texture.height;
+        float aspectRatio = (float) sprite.texture.width / sprite.texture.height;
         currentImage.GetComponent<AspectRatioFitter>().aspectRatio = aspectRatio;
         UpdateButtons();
     }

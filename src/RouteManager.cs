@@ -242,7 +242,7 @@ public class RouteManager : Singleton<RouteManager>
     {
         // LastHint is cleared before sending, so the next object starts with no shown hint
         // remembered.
-        AudioSource.PlayClipAtPoint(UIManager.Instance.successSound ?? null, Vector3.zero);
+        AudioSource.PlayClipAtPoint(UIManager.Instance.successSound, Vector3.zero);
         SaveManager.ResetValue(SaveManager.LastHint);
         SendToServer(CheckToFinish);
     }
@@ -250,7 +250,7 @@ public class RouteManager : Singleton<RouteManager>
     // Timer ran out therefore just check for finish!
     public void ObjectNotFound()
     {
-        AudioSource.PlayClipAtPoint(UIManager.Instance.failSound ?? null, Vector3.zero);
+        AudioSource.PlayClipAtPoint(UIManager.Instance.failSound, Vector3.zero);
         var controller = FindObjectOfType<RoutesController>();
 
         if (controller != null)

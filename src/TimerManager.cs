@@ -138,7 +138,7 @@ public class TimerManager : Singleton<TimerManager>
                 SaveManager.SaveIntValue(SaveManager.LastHint, hintIndex);
             }
 
-            PlayOneSound(() => { AudioSource.PlayClipAtPoint(UIManager.Instance.newhintSound ?? null, Vector3.zero); });
+            PlayOneSound(() => { AudioSource.PlayClipAtPoint(UIManager.Instance.newhintSound, Vector3.zero); });
         }
 
 
