@@ -101,9 +101,9 @@ public class AutomaticScrolling : Singleton<AutomaticScrolling>
     public static void ScrollToLastPos(ScrollRect scrollRect, string additional)
     {
         // Keys are suffixed with additional so each list keeps its own saved position.
-        if (SaveManager.GetFloatValue("LastScrollBarValue" + additional) != null)
+        if (SaveManager.GetFloatValue(SaveManager.LastScrollBarValue + additional) != null)
         {
-            scrollRect.verticalNormalizedPosition = SaveManager.GetFloatValue("LastScrollBarValue" + additional).Value;
+            scrollRect.verticalNormalizedPosition = SaveManager.GetFloatValue(SaveManager.LastScrollBarValue + additional).Value;
         }
     }
 

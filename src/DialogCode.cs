@@ -16,7 +16,7 @@ public class DialogCode : DialogBase
 
     private void Start()
     {
-        codeText.text = SaveManager.GetStringValue("LastCode");
+        codeText.text = SaveManager.GetStringValue(SaveManager.LastCode);
     }
 
     public override void ButtonConfirm()
@@ -31,7 +31,7 @@ public class DialogCode : DialogBase
         Singleton<NavigationManager>.Instance.Load(Singleton<NavigationManager>.Instance.Screens.LoadingScreen);
 
         // The code is saved before the request, so a failed code is still prefilled next time.
-        SaveManager.SaveStringValue("LastCode", codeText.text);
+        SaveManager.SaveStringValue(SaveManager.LastCode, codeText.text);
 
         StartCoroutine(Singleton<ApiInterface>.Instance.Call(endpointSO, ApiInterface.CallType.Path, uris,
         (sData) =>

@@ -37,7 +37,7 @@ public class FinishController : MonoBehaviour
         // The team is fetched by the last saved code, passed as a path segment.
         List<string> str = new List<string>
         {
-            SaveManager.GetStringValue("LastCode")
+            SaveManager.GetStringValue(SaveManager.LastCode)
         };
         EndpointSO call = Instantiate(Singleton<ApiInterface>.Instance.TeamEndpointSO);
         StartCoroutine(Singleton<ApiInterface>.Instance.Call(call, ApiInterface.CallType.Path, str, (sData) =>

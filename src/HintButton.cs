@@ -28,7 +28,7 @@ public class HintButton : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        int? intIndex = SaveManager.GetIntValue("LastHint");
+        int? intIndex = SaveManager.GetIntValue(SaveManager.LastHint);
 
         if (intIndex != null && intIndex < Singleton<TimerManager>.Instance.GetLastUnlockedHintIndex())
         {

@@ -47,7 +47,7 @@ public class RouteScoreController : MonoBehaviour
 
         Dictionary<string, string> body = new Dictionary<string, string>()
         {
-            { "route_id", SaveManager.GetIntValue("LastRouteID")?.ToString() },
+            { "route_id", SaveManager.GetIntValue(SaveManager.LastRouteID)?.ToString() },
             { "count", this.scoresPerPage.ToString() },
             { "page", (currentPage + 1).ToString()}
         };

@@ -58,7 +58,7 @@ public class RoutesController : MonoBehaviour
 
         // A null saved value makes this comparison false, so no notification appears until
         // "LastHint" has been stored.
-        int? lastShownHintIndex = SaveManager.GetIntValue("LastHint");
+        int? lastShownHintIndex = SaveManager.GetIntValue(SaveManager.LastHint);
         if (lastShownHintIndex < Singleton<TimerManager>.Instance.GetLastUnlockedHintIndex())
         {
             this.ShowNotification();

@@ -19,6 +19,6 @@ public class Score : MonoBehaviour
   public void LoadScene(ScreenSO scene)
   {
     Singleton<NavigationManager>.Instance.SoftNavigate(scene);
-    SaveManager.SaveIntValue("LastRouteID", ID);
+    SaveManager.SaveIntValue(SaveManager.LastRouteID, ID);
   }
 }

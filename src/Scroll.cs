@@ -61,7 +61,7 @@ public class Scroll : MonoBehaviour
         // This needs a HintController somewhere in the loaded scenes, because FindObjectOfType
         // returns null when there is none.
         FindObjectOfType<HintController>().ScrollBarUpdate();
-        SaveManager.SaveIntValue("LastHint", transform.GetSiblingIndex() + 1);
+        SaveManager.SaveIntValue(SaveManager.LastHint, transform.GetSiblingIndex() + 1);
     }
 
     /// <summary>
